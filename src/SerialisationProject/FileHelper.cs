@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using Microsoft.SharePoint;
+
+namespace SerialisationProject
+{
+  public class FileHelper
+  {
+    public static string Read(string filePath)
+    {
+      string output = string.Empty;
+      try
+      {       
+        using (StreamReader sr = new System.IO.StreamReader(filePath))
+        {
+          String line;
+          while ((line = sr.ReadLine()) != null)
+          {
+            // Line breaks are dropped, so a value split across lines comes back joined with no
+            // separator.
+            output += line;
+          }
+        }
+      }
+      catch (Exception)
+      {
+      }
+      // A missing or unreadable file yields an empty string rather than an exception.
+      return output;
+    }  
+  }
+}
