@@ -24,8 +24,9 @@ namespace SerialisationProject
       }
       catch (Exception)
       {
+        // A missing or unreadable file is reported as such, not as empty text.
+        throw;
       }
-      // A missing or unreadable file yields an empty string rather than an exception.
       return output;
     }  
   }

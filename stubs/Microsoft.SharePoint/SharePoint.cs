@@ -37,6 +37,7 @@ namespace Microsoft.SharePoint
   public class SPWeb : IDisposable
   {
     XElement m_element;
+    bool m_closed;
 
     internal SPWeb(XElement element)
     {
@@ -47,7 +48,20 @@ namespace Microsoft.SharePoint
 
     public SPListCollection Lists
     {
-      get { return new SPListCollection(m_element.Elements("List").Select(e => new SPList(this, e)).ToList()); }
+      get
+      {
+        Check();
+        return new SPListCollection(m_element.Elements("List").Select(e => new SPList(this, e)).ToList());
+      }
+    }
+
+    // As on the server, a web that has been disposed can no longer be used, nor can its lists.
+    internal void Check()
+    {
+      if (m_closed)
+      {
+        throw new InvalidOperationException("The web has been closed and can no longer be used.");
+      }
     }
 
     public SPList GetList(string url)
@@ -67,11 +81,13 @@ namespace Microsoft.SharePoint
     // Writes the whole content back, as the server commits to its database.
     internal void Save()
     {
+      Check();
       m_element.Document.Save(Environment.GetEnvironmentVariable("SHAREPOINT_CONTENT"));
     }
 
     public void Dispose()
     {
+      m_closed = true;
     }
   }
 
@@ -126,8 +142,23 @@ namespace Microsoft.SharePoint
     public string Title { get { return (string)m_element.Attribute("Title"); } }
     public Guid ID { get { return Guid.Parse((string)m_element.Attribute("ID")); } }
     public SPWeb ParentWeb { get { return m_web; } }
-    public SPFieldCollection Fields { get { return new SPFieldCollection(m_element.Element("Fields")); } }
-    public SPViewCollection Views { get { return new SPViewCollection(this); } }
+    public SPFieldCollection Fields
+    {
+      get
+      {
+        m_web.Check();
+        return new SPFieldCollection(m_element.Element("Fields"));
+      }
+    }
+
+    public SPViewCollection Views
+    {
+      get
+      {
+        m_web.Check();
+        return new SPViewCollection(this);
+      }
+    }
 
     public void Update()
     {

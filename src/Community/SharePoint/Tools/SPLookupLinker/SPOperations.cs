@@ -15,21 +15,17 @@ namespace Community.SharePoint.Tools.SPLookupLinker
     public static Dictionary<string, SPList> GetLists(string url)
     {
       Dictionary<string, SPList> lists = new Dictionary<string, SPList>();
-      using (SPSite spSite = new SPSite(url))
+      // The site and web are left open, because the returned lists go on using them.
+      SPSite spSite = new SPSite(url);
+      SPWeb spWeb = spSite.OpenWeb();
+      foreach (SPList spList in spWeb.Lists)
       {
-        using (SPWeb spWeb = spSite.OpenWeb())
+        try
         {
-          foreach (SPList spList in spWeb.Lists)
-          {
-            try
-            {
-              lists.Add(spList.Title, spList);
-            }
-            catch { }
-          }
+          lists.Add(spList.Title, spList);
         }
+        catch { }
       }
-      // The SPList objects outlive the site and web that were disposed above.
       return lists;
     }   
 
@@ -51,27 +47,24 @@ namespace Community.SharePoint.Tools.SPLookupLinker
     public static SPList GetList(string SPWebUrl, string listName)
     {
       SPList list = null;
-      using (SPSite spSite = new SPSite(SPWebUrl))
+      // The site and web are left open, because the returned list goes on using them.
+      SPSite spSite = new SPSite(SPWebUrl);
+      SPWeb spWeb = spSite.OpenWeb();
+      try
       {
-        using (SPWeb spWeb = spSite.OpenWeb())
+        list = spWeb.Lists[listName];
+      }
+      catch
+      {
+        try
         {
-          try
-          {
-            list = spWeb.Lists[listName];
-          }
-          catch
-          {
-            try
-            {
-              // Falls back to the list address under /Lists/, with spaces written as %20.
-              list = spWeb.GetList("/Lists/" + listName.Replace(" ", "%20"));
-            }
-            catch
-            {
-              list = spWeb.Lists[listName];
-            }              
-          }
+          // Falls back to the list address under /Lists/, with spaces written as %20.
+          list = spWeb.GetList("/Lists/" + listName.Replace(" ", "%20"));
         }
+        catch
+        {
+          list = spWeb.Lists[listName];
+        }              
       }
      return list;
     }
@@ -80,40 +73,35 @@ namespace Community.SharePoint.Tools.SPLookupLinker
     {
       SPList list = null;
       SPField field = null;
-      using (SPSite spSite = new SPSite(SPWebUrl))
+      // The site and web are left open, because the returned field belongs to them.
+      SPSite spSite = new SPSite(SPWebUrl);
+      SPWeb spWeb = spSite.OpenWeb();
+      try
       {
-        using (SPWeb spWeb = spSite.OpenWeb())
+        list = spWeb.Lists[listName];
+      }
+      catch
+      {
+        // A title lookup that fails is retried as a /Lists/ address.
+        list = spWeb.GetList("/Lists/" + listName.Replace(" ", "%20"));
+      }
+
+      try
+      {
+        // The name is tried first as an internal name, then as a title or internal name, then
+        // through the indexer.
+        field = list.Fields.GetFieldByInternalName(fieldName);
+      }
+      catch
+      {
+        try
         {
-          try
-          {
-            list = spWeb.Lists[listName];
-          }
-          catch
-          {
-            // A title lookup that fails is retried as a /Lists/ address.
-            list = spWeb.GetList("/Lists/" + listName.Replace(" ", "%20"));
-          }
-
-          try
-          {
-            // The name is tried first as an internal name, then as a title or internal name, then
-            // through the indexer.
-            field = list.Fields.GetFieldByInternalName(fieldName);
-          }
-          catch
-          {
-            try
-            {
-              field = list.Fields.GetField(fieldName);
-            }
-            catch
-            {
-              field = list.Fields[fieldName];
-            }                             
-          }
-
-          
+          field = list.Fields.GetField(fieldName);
         }
+        catch
+        {
+          field = list.Fields[fieldName];
+        }                             
       }
       return field;
     }                     
@@ -131,8 +119,7 @@ namespace Community.SharePoint.Tools.SPLookupLinker
 
       //Allow unsafe updates to save the field later
       bool isUnsafeUpdate = list.ParentWeb.AllowUnsafeUpdates;
-      // The previous setting is restored only when the column exists; otherwise unsafe updates
-      // stay on.
+      // The previous setting is restored at the end, whether or not the column is a lookup.
       list.ParentWeb.AllowUnsafeUpdates = true;
 
       //Keep referenced views and their views
@@ -208,12 +195,11 @@ namespace Community.SharePoint.Tools.SPLookupLinker
             }
         }
 
-        //Call the last update and restore unsafe updates setting on the web as well as return true
-        //to signify the lookup field has been linked
+        //Call the last update and return true to signify the lookup field has been linked
         list.Update();
-        list.ParentWeb.AllowUnsafeUpdates = isUnsafeUpdate;                      
         BHasBeenLinked = true;
       }     
+      list.ParentWeb.AllowUnsafeUpdates = isUnsafeUpdate;
       return BHasBeenLinked;            
     }
 

@@ -7,8 +7,7 @@ namespace Community.SharePoint.Tools.SPLookupLinker.Helper
   public static class BatchProcessor
   {   
     /// <summary>
-    /// An empty or missing file reaches the deserializer as empty text, which fails and is rethrown
-    /// below.
+    /// A file that cannot be read, or whose text does not deserialize, fails and is rethrown below.
     /// </summary>
     public static Batch ReadToObject(string filePath)    
     {
