@@ -249,7 +249,6 @@ namespace Microsoft.SharePoint
     }
 
     public string LookupList { get { return (string)Element.Attribute("List"); } }
-    public bool? ShowInViewForms { get { return (bool?)Element.Attribute("ShowInViewForms"); } }
   }
 
   public class SPViewCollection : IEnumerable

@@ -132,9 +132,6 @@ namespace Community.SharePoint.Tools.SPLookupLinker
       {
         //Get its schema xml
         string schema = oldField.SchemaXml;
-        string fieldName = field.Title;
-        string oldLookupList = oldField.LookupList;
-        bool? showInVf = oldField.ShowInViewForms;
 
         //Create an xml document to parse the schema xml
         XmlDocument parsedSchemaXml = new XmlDocument();
@@ -175,7 +172,7 @@ namespace Community.SharePoint.Tools.SPLookupLinker
         // The delete must be saved before the column is added again with the same ID and name.
         list.Update();
         schema = parsedSchemaXml.InnerXml;
-        string addedField = list.Fields.AddFieldAsXml(schema);                        
+        list.Fields.AddFieldAsXml(schema);
         list.Update();        
         //Now, with the view reference, loop through and re-effect the views...
         foreach (KeyValuePair<Guid, List<string>> item in oldViewFieldsByViewId)
