@@ -25,9 +25,6 @@ namespace SerialisationProject
         XmlSerializer xs = new XmlSerializer(typeof(Batch));
         XmlTextWriter xmlTextWriter = new XmlTextWriter(memoryStream, Encoding.UTF8);        
         xs.Serialize(xmlTextWriter, this);
-        // The writer's base stream is the same memory stream, so this cast only re-reads what was
-        // just written.
-        memoryStream = (MemoryStream)xmlTextWriter.BaseStream;
         // The result begins with the UTF-8 byte order mark, since the writer emits it for
         // Encoding.UTF8.
         result = ConversionHelper.UTF8ByteArrayToString(memoryStream.ToArray());
@@ -49,9 +46,6 @@ namespace SerialisationProject
     {
       XmlSerializer xs = new XmlSerializer(typeof(Batch));
       MemoryStream memoryStream = new MemoryStream(ConversionHelper.StringToUTF8ByteArray(pXmlizedString));
-      XmlTextWriter xmlTextWriter = new XmlTextWriter(memoryStream, Encoding.UTF8);
-      // Reads from the start of the byte buffer; the text writer on the same stream plays no part
-      // in reading.
       return xs.Deserialize(memoryStream);
     }
   }
