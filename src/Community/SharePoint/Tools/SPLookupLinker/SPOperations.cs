@@ -202,8 +202,6 @@ namespace Community.SharePoint.Tools.SPLookupLinker
 
     public static string GetFieldSchema(SPList list, SPField field)
     {
-      string schema = string.Empty;
-      
       //Readable reference to the given field and field name
       string displayFieldName = field.Title;
       
@@ -211,8 +209,7 @@ namespace Community.SharePoint.Tools.SPLookupLinker
       SPFieldLookup lookupField = list.Fields[displayFieldName] as SPFieldLookup;
 
       // Throws when the column is not a lookup, because the cast then yields null.
-      schema = lookupField.SchemaXml;           
-      return schema;
+      return lookupField.SchemaXml;
     }
   }
 }
