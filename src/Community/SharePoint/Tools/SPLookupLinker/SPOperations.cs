@@ -122,7 +122,7 @@ namespace Community.SharePoint.Tools.SPLookupLinker
       // The previous setting is restored at the end, whether or not the column is a lookup.
       list.ParentWeb.AllowUnsafeUpdates = true;
 
-      //Keep referenced views and their views
+      //Keep the views that show the field and their fields
       Dictionary<Guid, List<string>> oldViewFieldsByViewId = new Dictionary<Guid, List<string>>();
       //Keep reference to field
       SPFieldLookup oldField = list.Fields[displayFieldName] as SPFieldLookup;
